@@ -95,6 +95,7 @@ public class Maze : MonoBehaviour
     {
         if (Application.isPlaying && generateAtRuntime)
         {
+            Generate();
         }
     }
 	//Creates and generates a maze object.

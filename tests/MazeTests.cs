@@ -49,6 +49,16 @@ public class MazeTests
 		return grid;
 	}
 	
+	static int Count(Transform parent)
+	{
+		int count = 0;
+		foreach (Transform child in parent)
+		{
+			count++;
+		}
+		return count;
+	}
+	
 	/// <summary>
 	/// Walks the open tiles from the first cell. Returns how many cells it reaches and counts the
 	/// opened walls between cells.
@@ -98,12 +108,7 @@ public class MazeTests
 		Maze maze = Scene(6, 4);
 		maze.Generate();
 		
-		int holders = 0;
-		foreach (Transform child in maze.transform)
-		{
-			holders++;
-		}
-		Assert.Equal(1, holders);
+		Assert.Equal(1, Count(maze.transform));
 		char[,] grid = Read(maze);
 		int passages;
 		Assert.Equal(24, Reached(grid, 1, out passages));
@@ -111,6 +116,37 @@ public class MazeTests
 		foreach (char tile in grid)
 		{
 			Assert.NotEqual('\0', tile);
+		}
+	}
+	
+	[Fact]
+	public void PlayDrawsAtStartOnlyWhenAskedAndOverFrames()
+	{
+		Application.isPlaying = true;
+		try
+		{
+			Maze idle = Scene(3, 3);
+			idle.Start();
+			Assert.Null(idle.transform.Find("MazeHolder"));
+			
+			Maze maze = Scene(3, 3);
+			maze.generateAtRuntime = true;
+			maze.yieldAfter = 10;
+			maze.Start();
+			Assert.Equal(10, Count(maze.transform.Find("MazeHolder")));
+			int frames = 0;
+			do
+			{
+				maze.Update();
+				frames++;
+			}
+			while (maze.ResumeCoroutines());
+			Assert.Equal(4, frames);
+			Assert.Equal(49, Count(maze.transform.Find("MazeHolder")));
+		}
+		finally
+		{
+			Application.isPlaying = false;
 		}
 	}
 }
