@@ -782,12 +782,11 @@ public class Maze : MonoBehaviour
                 }
                 else if (grid[r,c] >= 0)
                 {
-                    // Objects are positioned by raw cell index plus their own offset, and spacing
-                    // is not applied to them.
+                    // Objects stand on their cell, spaced as the tiles are, plus their own offset.
                     Transform theOb = (Transform) Instantiate(nodeObjects[grid[r,c]].@object, transform.position, Quaternion.identity);
                     theOb.parent = mazeHolder;
                     theOb.transform.localRotation = Quaternion.Euler(nodeObjects[grid[r,c]].Rotation);
-                    theOb.transform.localPosition = new Vector3(c + nodeObjects[grid[r,c]].Position.x, nodeObjects[grid[r,c]].Position.y, r + nodeObjects[grid[r,c]].Position.z);
+                    theOb.transform.localPosition = new Vector3(c * spacing + nodeObjects[grid[r,c]].Position.x, nodeObjects[grid[r,c]].Position.y, r * spacing + nodeObjects[grid[r,c]].Position.z);
                 }
             }
             r++;

@@ -49,6 +49,14 @@ public class MazeTests
 		return grid;
 	}
 	
+	/// <summary>
+	/// The turn around the vertical axis, in whole degrees.
+	/// </summary>
+	static double Yaw(Transform t)
+	{
+		return System.Math.Round(2 * System.Math.Atan2(t.localRotation.y, t.localRotation.w) * 180 / System.Math.PI);
+	}
+	
 	static int Count(Transform parent)
 	{
 		int count = 0;
@@ -148,5 +156,43 @@ public class MazeTests
 		{
 			Application.isPlaying = false;
 		}
+	}
+	
+	[Fact]
+	public void NodeObjectsStandOnTheirOwnCellsAtSpacingPlusOffset()
+	{
+		Maze maze = Scene(4, 4);
+		maze.spacing = 2;
+		NodeObject coin = new NodeObject();
+		coin.@object = Prefab("$");
+		coin.number = 3;
+		coin.Position = new Vector3(0.5f, 1, 0.25f);
+		coin.Rotation = new Vector3(0, 90, 0);
+		NodeObject key = new NodeObject();
+		key.@object = Prefab("k");
+		key.number = 1;
+		maze.SetNodeObject(new NodeObject[]{coin, key});
+		maze.Generate();
+		
+		HashSet<string> cells = new HashSet<string>();
+		int coins = 0;
+		foreach (Transform thing in maze.transform.Find("MazeHolder"))
+		{
+			NodeObject kind = thing.gameObject.tag == "$" ? coin : thing.gameObject.tag == "k" ? key : null;
+			if (kind == null)
+			{
+				continue;
+			}
+			float r = (thing.localPosition.z - kind.Position.z) / maze.spacing;
+			float c = (thing.localPosition.x - kind.Position.x) / maze.spacing;
+			Assert.Equal(1, r % 2);
+			Assert.Equal(1, c % 2);
+			Assert.Equal(kind.Position.y, thing.localPosition.y);
+			Assert.Equal(kind.Rotation.y, Yaw(thing));
+			Assert.True(cells.Add(r + "," + c));
+			coins += kind == coin ? 1 : 0;
+		}
+		Assert.Equal(4, cells.Count);
+		Assert.Equal(3, coins);
 	}
 }
