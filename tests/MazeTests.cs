@@ -110,20 +110,129 @@ public class MazeTests
 		return cells;
 	}
 	
-	[Fact]
-	public void GenerateDrawsAPerfectMazeTileByTile()
+	static string Text(int[,] template)
+	{
+		string text = "";
+		for (int i = 0; i < template.GetLength(0); i++)
+		{
+			for (int j = 0; j < template.GetLength(1); j++)
+			{
+				text += template[i, j] + ",";
+			}
+			text += "/";
+		}
+		return text;
+	}
+	
+	[Theory]
+	[InlineData(false, true)]
+	[InlineData(true, true)]
+	[InlineData(false, false)]
+	[InlineData(true, false)]
+	public void GenerateDrawsAPerfectMazeTileByTile(bool prims, bool outerWalls)
 	{
 		Maze maze = Scene(6, 4);
+		maze.prims = prims;
+		maze.outerWalls = outerWalls;
 		maze.Generate();
 		
 		Assert.Equal(1, Count(maze.transform));
 		char[,] grid = Read(maze);
 		int passages;
-		Assert.Equal(24, Reached(grid, 1, out passages));
+		Assert.Equal(24, Reached(grid, outerWalls ? 1 : 0, out passages));
 		Assert.Equal(23, passages);
 		foreach (char tile in grid)
 		{
 			Assert.NotEqual('\0', tile);
+		}
+	}
+	
+	[Fact]
+	public void ExtraWallsRemovedOpenThatManyMorePassages()
+	{
+		Maze maze = Scene(6, 6);
+		maze.extraWallsRemoved = 5;
+		maze.Generate();
+		int passages;
+		Assert.Equal(36, Reached(Read(maze), 1, out passages));
+		Assert.Equal(40, passages);
+	}
+	
+	[Fact]
+	public void AdvancedTilesFollowTheirWallNeighbours()
+	{
+		Maze maze = Scene(4, 3);
+		maze.advanced = true;
+		maze.Generate();
+		Transform holder = maze.transform.Find("MazeHolder");
+		System.Func<int, int, string> shape = (r, c) => {
+			Transform tile = holder.Find("wall" + r + "-" + c);
+			return tile.gameObject.tag + Yaw(tile);
+		};
+		char[,] grid = Read(maze);
+		
+		Assert.Equal("+0", shape(0, 0));
+		Assert.Equal("+-90", shape(0, 8));
+		Assert.Equal("+90", shape(6, 0));
+		Assert.Equal("+180", shape(6, 8));
+		for (int c = 1; c < 8; c++)
+		{
+			Assert.Equal(grid[1, c] != '.' ? "T0" : "=0", shape(0, c));
+			Assert.Equal(grid[5, c] != '.' ? "T180" : "=0", shape(6, c));
+		}
+		for (int r = 1; r < 6; r++)
+		{
+			Assert.Equal(grid[r, 1] != '.' ? "T90" : "=90", shape(r, 0));
+			Assert.Equal(grid[r, 7] != '.' ? "T-90" : "=90", shape(r, 8));
+		}
+	}
+	
+	[Fact]
+	public void GeneratingAgainReplacesTheHolderAndDrawsEmptyTilesOnlyWhenSet()
+	{
+		Maze maze = Scene(3, 3);
+		maze.Generate();
+		maze.tiles.empty = null;
+		maze.Generate();
+		Assert.Equal(1, Count(maze.transform));
+		foreach (char tile in Read(maze))
+		{
+			Assert.NotEqual('.', tile);
+		}
+	}
+	
+	[Fact]
+	public void ErrorlessRefusesSettingsItCannotUse()
+	{
+		Maze[] refused = {Scene(0, 3), Scene(3, 0), Scene(2, 2), Scene(3, 3), Scene(3, 3)};
+		NodeObject coins = new NodeObject();
+		coins.@object = Prefab("$");
+		coins.number = 5;
+		refused[2].SetNodeObject(new NodeObject[]{coins});
+		refused[3].wall = null;
+		refused[4].advanced = true;
+		refused[4].tiles.cross = null;
+		System.IO.TextWriter console = System.Console.Out;
+		System.IO.StringWriter log = new System.IO.StringWriter();
+		System.Console.SetOut(log);
+		try
+		{
+			foreach (Maze maze in refused)
+			{
+				Assert.Null(maze.CreateMazeArray());
+				maze.Generate();
+				Assert.Null(maze.transform.Find("MazeHolder"));
+			}
+		}
+		finally
+		{
+			System.Console.SetOut(console);
+		}
+		string[] expected = {"width", "length", "not enough nodes", "No wall prefab", "No wall prefab"};
+		string[] lines = log.ToString().Split('\n');
+		for (int i = 0; i < 10; i++)
+		{
+			Assert.Contains(expected[i / 2], lines[i]);
 		}
 	}
 	
@@ -194,5 +303,56 @@ public class MazeTests
 		}
 		Assert.Equal(4, cells.Count);
 		Assert.Equal(3, coins);
+	}
+	
+	[Fact]
+	public void PaintedTemplateAreaStaysOpenInAConnectedMaze()
+	{
+		int[][] painted = {new int[]{3, 3}, new int[]{3, 4}, new int[]{3, 5}, new int[]{4, 5}, new int[]{5, 5}};
+		foreach (bool prims in new bool[]{false, true})
+		{
+			Maze maze = Scene(5, 5);
+			maze.prims = prims;
+			maze.FillTemplate();
+			foreach (char tile in Read(maze))
+			{
+				Assert.Equal('#', tile);
+			}
+			foreach (int[] cell in painted)
+			{
+				maze.template[cell[0], cell[1]] = -3;
+				maze.DrawTemplateAround(cell[0], cell[1]);
+				Assert.Equal('.', Read(maze)[cell[0], cell[1]]);
+			}
+			maze.MakeSerializedTemplate();
+			maze.template = null;
+			maze.GenerateFromTemplate();
+			
+			char[,] grid = Read(maze);
+			foreach (int[] cell in painted)
+			{
+				Assert.NotEqual('#', grid[cell[0], cell[1]]);
+			}
+			int passages;
+			Assert.Equal(25, Reached(grid, 1, out passages));
+		}
+	}
+	
+	[Fact]
+	public void TemplateUpkeepRestoresResizesAndBorders()
+	{
+		Maze maze = Scene(1, 1);
+		maze.serializedTemplate = new int[]{1, 2, 3, 4, 5, 6, 3};
+		maze.Update();
+		Assert.Equal("1,2,3,/4,5,6,/", Text(maze.template));
+		
+		maze.AdjustTemplateForResize();
+		Assert.Equal("1,2,-1,/4,5,-1,/-1,-1,-1,/", Text(maze.template));
+		
+		maze.AdjustTemplateForOuterWalls();
+		Assert.Equal("-1,-1,-1,-1,-1,/-1,1,2,-1,-1,/-1,4,5,-1,-1,/-1,-1,-1,-1,-1,/-1,-1,-1,-1,-1,/", Text(maze.template));
+		maze.outerWalls = false;
+		maze.AdjustTemplateForOuterWalls();
+		Assert.Equal("1,2,-1,/4,5,-1,/-1,-1,-1,/", Text(maze.template));
 	}
 }
