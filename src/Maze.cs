@@ -156,8 +156,9 @@ public class Maze : MonoBehaviour
 	public virtual void  Update()
     {
         // Restores the template after deserialization or a script reload, when only the flat array
-        // survived.
-        if (template == null && serializedTemplate != null)
+        // survived. A template never serialized comes back as an empty array, and there is nothing
+        // to restore.
+        if (template == null && serializedTemplate != null && serializedTemplate.Length > 0)
             ReadSerializedTemplate();
     }
 	

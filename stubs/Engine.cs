@@ -75,7 +75,7 @@ namespace UnityEngine
 		
 		/// <summary>
 		/// Like Unity's serializer, fills each null public field whose type is a [Serializable] class
-		/// with a new instance.
+		/// with a new instance, and each null one-dimensional array field with an empty array.
 		/// </summary>
 		public T AddComponent<T>() where T : Component, new()
 		{
@@ -86,6 +86,10 @@ namespace UnityEngine
 				if (field.GetValue(component) == null && field.FieldType.IsClass && field.FieldType.IsDefined(typeof(SerializableAttribute), false))
 				{
 					field.SetValue(component, Activator.CreateInstance(field.FieldType));
+				}
+				else if (field.GetValue(component) == null && field.FieldType.IsArray && field.FieldType.GetArrayRank() == 1)
+				{
+					field.SetValue(component, Array.CreateInstance(field.FieldType.GetElementType(), 0));
 				}
 			}
 			return component;

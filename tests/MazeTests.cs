@@ -342,6 +342,8 @@ public class MazeTests
 	public void TemplateUpkeepRestoresResizesAndBorders()
 	{
 		Maze maze = Scene(1, 1);
+		maze.Update();
+		Assert.Null(maze.template);
 		maze.serializedTemplate = new int[]{1, 2, 3, 4, 5, 6, 3};
 		maze.Update();
 		Assert.Equal("1,2,3,/4,5,6,/", Text(maze.template));
