@@ -186,7 +186,6 @@ public class Maze : MonoBehaviour
         mazeHolder.transform.localPosition = new Vector3(0, 0, 0);
 		
         StartCoroutine(mObject.DrawMaze(maze, yieldAfter));
-        generating = false;
     }
 	//This is the function called from the Action
 	
@@ -792,7 +791,7 @@ public class Maze : MonoBehaviour
             }
             r++;
         }
-
+        generating = false;
     }
 	
 	/// <summary>
