@@ -563,13 +563,13 @@ public class Maze : MonoBehaviour
             int[] p=null;
             if (optionalPoints.length > 0)
             {
-                index = UnityEngine.Random.Range(0, optionalPoints.length - 1);
+                index = UnityEngine.Random.Range(0, optionalPoints.length);
                 p = optionalPoints[index] as int[];
                 optionalPoints.RemoveAt(index);
             }
             else
             {
-                index = UnityEngine.Random.Range(0, points.length - 1);
+                index = UnityEngine.Random.Range(0, points.length);
                 p = points[index] as int[];
                 points.RemoveAt(index);
             }
