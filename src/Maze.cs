@@ -549,11 +549,11 @@ public class Maze : MonoBehaviour
         // ordinary ones, so marked areas are opened early.
         Array optionalPoints = new Array();
         grid[offset, offset] = -2;
-        if (grid[offset, offset + 2] == -3 && grid[offset, offset + 1] == -3)
+        if (cols - 1 >= offset + 2 && grid[offset, offset + 2] == -3 && grid[offset, offset + 1] == -3)
             optionalPoints.Add(new int[]{r, c, 1});
         else
             points.Add(new int[]{r, c, 1});
-        if (grid[offset + 2, offset] == -3 && grid[offset + 1, offset] == -3)
+        if (rows - 1 >= offset + 2 && grid[offset + 2, offset] == -3 && grid[offset + 1, offset] == -3)
             optionalPoints.Add(new int[]{r, c, 2});
         else
             points.Add(new int[]{r, c, 2});
