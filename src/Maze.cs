@@ -966,7 +966,8 @@ public class Maze : MonoBehaviour
         for (int rCount = 0; rCount < num; rCount++)
         {
             // The bounds leave out the first and last cell on each axis, so every neighbouring
-            // wall index stays inside the grid. For example, l = 5 gives rows 1 to 3.
+            // wall index stays inside the grid. For example, l = 5 gives rows 1 to 3. Below 3 there
+            // is no such cell, and every pick is retried.
             int rr = UnityEngine.Random.Range(1, l - 1);
             int rc = UnityEngine.Random.Range(1, w - 1);
             Vector2 wallPos = new Vector2();
@@ -987,7 +988,7 @@ public class Maze : MonoBehaviour
             {
                 wallPos = new Vector2(rr * 2 + offset + 1, rc * 2 + offset);
             }
-            if (grid[(int) wallPos.x, (int) wallPos.y] == -1)
+            if (rr < l - 1 && rc < w - 1 && grid[(int) wallPos.x, (int) wallPos.y] == -1)
             {
                 grid[(int) wallPos.x, (int) wallPos.y] = -2;
             }

@@ -156,6 +156,15 @@ public class MazeTests
 		int passages;
 		Assert.Equal(36, Reached(Read(maze), 1, out passages));
 		Assert.Equal(40, passages);
+		
+		Maze small = Scene(2, 2);
+		small.extraWallsRemoved = 2;
+		small.Generate();
+		char[,] grid = Read(small);
+		for (int i = 0; i < 5; i++)
+		{
+			Assert.Equal("####", "" + grid[0, i] + grid[4, i] + grid[i, 0] + grid[i, 4]);
+		}
 	}
 	
 	[Fact]
