@@ -115,8 +115,7 @@ public class Maze : MonoBehaviour
 	/// </summary>
 	public virtual int[,] CreateMazeArray(bool fromTemplate)
     {
-        Maze mObject = this;
-        if (mObject.Errorless())
+        if (Errorless())
         {
             // offset must be set before carving, because both generators and the later passes
             // index cells from it.
@@ -129,19 +128,19 @@ public class Maze : MonoBehaviour
                 offset = 0;
             }
 			
-            int[,] maze = mObject.InitGrid(fromTemplate);
+            int[,] maze = InitGrid(fromTemplate);
             if (prims)
             {
-                maze = mObject.GeneratePrimsMaze(maze);
+                maze = GeneratePrimsMaze(maze);
             }
             else
             {
-                maze = mObject.GenerateDepthFirstMaze(maze);
+                maze = GenerateDepthFirstMaze(maze);
             }
             // Extra walls are removed before objects are placed, so objects may also land in the
             // newly opened gaps.
-            maze = mObject.RemoveRandomWalls(maze, extraWallsRemoved);
-            maze = mObject.PlaceNodeObjects(maze);
+            maze = RemoveRandomWalls(maze, extraWallsRemoved);
+            maze = PlaceNodeObjects(maze);
             return maze;
         }
         return null;
@@ -167,7 +166,6 @@ public class Maze : MonoBehaviour
 	/// </summary>
 	public virtual void  GenerateFromArray(int[,] maze)
     {
-        Maze mObject = this;
         generating = true;
         // Removing the old holder first keeps repeated generation from stacking copies of the
         // maze.
@@ -185,7 +183,7 @@ public class Maze : MonoBehaviour
         mazeHolder.transform.localRotation = Quaternion.identity;
         mazeHolder.transform.localPosition = new Vector3(0, 0, 0);
 		
-        StartCoroutine(mObject.DrawMaze(maze, yieldAfter));
+        StartCoroutine(DrawMaze(maze, yieldAfter));
     }
 	//This is the function called from the Action
 	
@@ -205,8 +203,7 @@ public class Maze : MonoBehaviour
 	/// </summary>
 	public virtual void  FillTemplate()
     {
-        Maze mObject = this;
-        template = mObject.InitGrid();
+        template = InitGrid();
         if (template != null)
         {
             GenerateFromArray(template);
@@ -292,8 +289,7 @@ public class Maze : MonoBehaviour
 	
 	private int[,] InitGrid()
     {
-        Maze mObject = this;
-        return mObject.InitGrid(false);
+        return InitGrid(false);
     }
 	
 	/// <summary>
@@ -365,7 +361,6 @@ public class Maze : MonoBehaviour
     {
         // Randomized depth-first carving. It steps two cells at a time, opens the wall cell
         // between them, and backtracks by popping the stack when no move is left.
-        Maze mObject = this;
         int r=0;
 
         int c=0;
@@ -389,7 +384,7 @@ public class Maze : MonoBehaviour
         // that the search can work through it.
         if (grid[offset, offset] == -3)
         {
-            mObject.SeeTemplateArea(grid, offset, offset);
+            SeeTemplateArea(grid, offset, offset);
             grid[offset, offset] = -5;
         }
         else
@@ -398,17 +393,17 @@ public class Maze : MonoBehaviour
         }
         while (stack.length > 0)
         {
-            Array dirs = mObject.GetAvailableDirs(grid, r, c);
+            Array dirs = GetAvailableDirs(grid, r, c);
             if (dirs.length > 0)
             {
-                System.Object dir = mObject.PickDir(dirs);
+                System.Object dir = PickDir(dirs);
                 if (dir.Equals(0))
                 {
                     // A template cell that is reached floods its area to -4 and is then marked
                     // entered. Found cells become -5, and plain cells become open.
                     if (grid[r, c + 2] == -3)
                     {
-                        mObject.SeeTemplateArea(grid, r, c + 2);
+                        SeeTemplateArea(grid, r, c + 2);
                         grid[r, c + 2] = -5;
                     }
                     else if (grid[r, c + 2] == -4)
@@ -426,7 +421,7 @@ public class Maze : MonoBehaviour
                 {
                     if (grid[r - 2, c] == -3)
                     {
-                        mObject.SeeTemplateArea(grid, r - 2, c);
+                        SeeTemplateArea(grid, r - 2, c);
                         grid[r - 2, c] = -5;
                     }
                     else if (grid[r - 2, c] == -4)
@@ -444,7 +439,7 @@ public class Maze : MonoBehaviour
                 {
                     if (grid[r, c - 2] == -3)
                     {
-                        mObject.SeeTemplateArea(grid, r, c - 2);
+                        SeeTemplateArea(grid, r, c - 2);
                         grid[r, c - 2] = -5;
                     }
                     else if (grid[r, c - 2] == -4)
@@ -462,7 +457,7 @@ public class Maze : MonoBehaviour
                 {
                     if (grid[r + 2, c] == -3)
                     {
-                        mObject.SeeTemplateArea(grid, r + 2, c);
+                        SeeTemplateArea(grid, r + 2, c);
                         grid[r + 2, c] = -5;
                     }
                     else if (grid[r + 2, c] == -4)
@@ -496,32 +491,31 @@ public class Maze : MonoBehaviour
 	/// </summary>
 	private void  SeeTemplateArea(int[,] grid, int r, int c)
     {
-        Maze mObject = this;
         // The target cell and the wall between must both be template cells, so two template areas
         // divided by a real wall stay apart.
         if (cols - 1 >= c + 2 && grid[r, c + 2] == -3 && grid[r, c + 1] == -3)
         {
             grid[r, c + 2] = -4;
             grid[r, c + 1] = -4;
-            mObject.SeeTemplateArea(grid, r, c + 2);
+            SeeTemplateArea(grid, r, c + 2);
         }
         if (r >= 2 && grid[r - 2, c] == -3 && grid[r - 1, c] == -3)
         {
             grid[r - 2, c] = -4;
             grid[r - 1, c] = -4;
-            mObject.SeeTemplateArea(grid, r - 2, c);
+            SeeTemplateArea(grid, r - 2, c);
         }
         if (c >= 2 && grid[r, c - 2] == -3 && grid[r, c - 1] == -3)
         {
             grid[r, c - 2] = -4;
             grid[r, c - 1] = -4;
-            mObject.SeeTemplateArea(grid, r, c - 2);
+            SeeTemplateArea(grid, r, c - 2);
         }
         if (rows - 1 >= r + 2 && grid[r + 2, c] == -3 && grid[r + 1, c] == -3)
         {
             grid[r + 2, c] = -4;
             grid[r + 1, c] = -4;
-            mObject.SeeTemplateArea(grid, r + 2, c);
+            SeeTemplateArea(grid, r + 2, c);
         }
     }
 	
