@@ -82,7 +82,7 @@ public class Maze : MonoBehaviour
 	public virtual void  ReadSerializedTemplate()
     {
         int cols = serializedTemplate[serializedTemplate.Length - 1];
-        template = (int[,]) System.Array.CreateInstance(typeof(int), new int[]{((serializedTemplate.Length - 1) / cols), cols});
+        template = new int[(serializedTemplate.Length - 1) / cols, cols];
 		int i = 0;
         while (i < serializedTemplate.Length - 1)
         {
@@ -266,7 +266,7 @@ public class Maze : MonoBehaviour
             cols = w * 2 - 1;
         }
 		
-        grid = (int[,]) System.Array.CreateInstance(typeof(int), new int[]{rows, cols});
+        grid = new int[rows, cols];
         for (int i = 0; i < rows; i++)
         {
             for (int j = 0; j < cols; j++)
@@ -1042,7 +1042,7 @@ public class Maze : MonoBehaviour
         // gives 11 or 9.
         int yadjust = (!outerWalls)?-1:1;
         int xadjust = (!outerWalls)?0:1;
-        int[,] newTemplate = (int[,]) System.Array.CreateInstance(typeof(int), new[]{(l * 2 + yadjust), (w * 2 + yadjust)});
+        int[,] newTemplate = new int[l * 2 + yadjust, w * 2 + yadjust];
         for (int i = 0; i < newTemplate.GetLength(0); i++)
         {
             for (int j = 0; j < newTemplate.GetLength(1); j++)
@@ -1081,7 +1081,7 @@ public class Maze : MonoBehaviour
         {
             rows = template.GetLength(0) + 2;
             cols = template.GetLength(1) + 2;
-            newTemplate = (int[,]) System.Array.CreateInstance(typeof(int), new int[]{rows, cols});
+            newTemplate = new int[rows, cols];
             i = 0;
              while (i < rows)
             {
@@ -1106,7 +1106,7 @@ public class Maze : MonoBehaviour
             // Stripping assumes the template currently has a border. A 7x7 template becomes 5x5.
             rows = template.GetLength(0) - 2;
             cols = template.GetLength(1) - 2;
-            newTemplate = (int[,]) System.Array.CreateInstance(typeof(int), new int[]{rows, cols});
+            newTemplate = new int[rows, cols];
             i = 0;
             while (i < rows)
             {
