@@ -1070,13 +1070,9 @@ public class Maze : MonoBehaviour
     {
         int[,] newTemplate=null;
         int rows;
-        rows = default(int);
         int cols;
-        cols = default(int);
         int i;
-        i = default(int);
         int j;
-        j = default(int);
         if (outerWalls)
         {
             rows = template.GetLength(0) + 2;
