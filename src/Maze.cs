@@ -807,7 +807,7 @@ public class Maze : MonoBehaviour
 		*/
 		
 		
-        Transform cross = null;
+        Transform tile = null;
         int yaw = 0;
         if (advanced)
         {
@@ -818,7 +818,7 @@ public class Maze : MonoBehaviour
 					if (r > 0 && g[r - 1, c] == -1)
 						if (r < g.GetLength(0) - 1 && g[r + 1, c] == -1)
 						{
-							cross = (Transform) Instantiate(tiles.cross, transform.position, Quaternion.identity);
+							tile = (Transform) Instantiate(tiles.cross, transform.position, Quaternion.identity);
 							yaw = 0;
 						}
             if (c > 0 && g[r, c - 1] == -1)
@@ -826,7 +826,7 @@ public class Maze : MonoBehaviour
 					if (r > 0 && g[r - 1, c] == -1)
 						if (r >= g.GetLength(0) - 1 || g[r + 1, c] != -1)
 						{
-							cross = (Transform) Instantiate(tiles.threeProng, transform.position, Quaternion.identity);
+							tile = (Transform) Instantiate(tiles.threeProng, transform.position, Quaternion.identity);
 							yaw = 180;
 						}
             if (c > 0 && g[r, c - 1] == -1)
@@ -834,7 +834,7 @@ public class Maze : MonoBehaviour
 					if (r <= 0 || g[r - 1, c] != -1)
 						if (r < g.GetLength(0) - 1 && g[r + 1, c] == -1)
 						{
-							cross = (Transform) Instantiate(tiles.threeProng, transform.position, Quaternion.identity);
+							tile = (Transform) Instantiate(tiles.threeProng, transform.position, Quaternion.identity);
 							yaw = 0;
 						}
             if (c > 0 && g[r, c - 1] == -1)
@@ -842,7 +842,7 @@ public class Maze : MonoBehaviour
 					if (r <= 0 || g[r - 1, c] != -1)
 						if (r >= g.GetLength(0) - 1 || g[r + 1, c] != -1)
 						{
-							cross = (Transform) Instantiate(tiles.wall, transform.position, Quaternion.identity);
+							tile = (Transform) Instantiate(tiles.wall, transform.position, Quaternion.identity);
 							yaw = 0;
 						}
             if (c > 0 && g[r, c - 1] == -1)
@@ -850,7 +850,7 @@ public class Maze : MonoBehaviour
 					if (r > 0 && g[r - 1, c] == -1)
 						if (r < g.GetLength(0) - 1 && g[r + 1, c] == -1)
 						{
-							cross = (Transform) Instantiate(tiles.threeProng, transform.position, Quaternion.identity);
+							tile = (Transform) Instantiate(tiles.threeProng, transform.position, Quaternion.identity);
 							yaw = -90;
 						}
             if (c > 0 && g[r, c - 1] == -1)
@@ -858,7 +858,7 @@ public class Maze : MonoBehaviour
 					if (r > 0 && g[r - 1, c] == -1)
 						if (r >= g.GetLength(0) - 1 || g[r + 1, c] != -1)
 						{
-							cross = (Transform) Instantiate(tiles.corner, transform.position, Quaternion.identity);
+							tile = (Transform) Instantiate(tiles.corner, transform.position, Quaternion.identity);
 							yaw = 180;
 						}
             if (c > 0 && g[r, c - 1] == -1)
@@ -866,7 +866,7 @@ public class Maze : MonoBehaviour
 					if (r <= 0 || g[r - 1, c] != -1)
 						if (r < g.GetLength(0) - 1 && g[r + 1, c] == -1)
 						{
-							cross = (Transform) Instantiate(tiles.corner, transform.position, Quaternion.identity);
+							tile = (Transform) Instantiate(tiles.corner, transform.position, Quaternion.identity);
 							yaw = -90;
 						}
             if (c > 0 && g[r, c - 1] == -1)
@@ -874,7 +874,7 @@ public class Maze : MonoBehaviour
 					if (r <= 0 || g[r - 1, c] != -1)
 						if (r >= g.GetLength(0) - 1 || g[r + 1, c] != -1)
 						{
-							cross = (Transform) Instantiate(tiles.edge, transform.position, Quaternion.identity);
+							tile = (Transform) Instantiate(tiles.edge, transform.position, Quaternion.identity);
 							yaw = 180;
 						}
             if (c <= 0 || g[r, c - 1] != -1)
@@ -882,7 +882,7 @@ public class Maze : MonoBehaviour
 					if (r > 0 && g[r - 1, c] == -1)
 						if (r < g.GetLength(0) - 1 && g[r + 1, c] == -1)
 						{
-							cross = (Transform) Instantiate(tiles.threeProng, transform.position, Quaternion.identity);
+							tile = (Transform) Instantiate(tiles.threeProng, transform.position, Quaternion.identity);
 							yaw = 90;
 						}
             if (c <= 0 || g[r, c - 1] != -1)
@@ -890,7 +890,7 @@ public class Maze : MonoBehaviour
 					if (r > 0 && g[r - 1, c] == -1)
 						if (r >= g.GetLength(0) - 1 || g[r + 1, c] != -1)
 						{
-							cross = (Transform) Instantiate(tiles.corner, transform.position, Quaternion.identity);
+							tile = (Transform) Instantiate(tiles.corner, transform.position, Quaternion.identity);
 							yaw = 90;
 						}
             if (c <= 0 || g[r, c - 1] != -1)
@@ -898,14 +898,14 @@ public class Maze : MonoBehaviour
 					if (r <= 0 || g[r - 1, c] != -1)
 						if (r < g.GetLength(0) - 1 && g[r + 1, c] == -1)
 						{
-							cross = (Transform) Instantiate(tiles.corner, transform.position, Quaternion.identity);
+							tile = (Transform) Instantiate(tiles.corner, transform.position, Quaternion.identity);
 						}
             if (c <= 0 || g[r, c - 1] != -1)
                 if (c < g.GetLength(1) - 1 && g[r, c + 1] == -1)
 					if (r <= 0 || g[r - 1, c] != -1)
 						if (r >= g.GetLength(0) - 1 || g[r + 1, c] != -1)
 						{
-							cross = (Transform) Instantiate(tiles.edge, transform.position, Quaternion.identity);
+							tile = (Transform) Instantiate(tiles.edge, transform.position, Quaternion.identity);
 							yaw = 0;
 						}
             if (c <= 0 || g[r, c - 1] != -1)
@@ -913,7 +913,7 @@ public class Maze : MonoBehaviour
 					if (r > 0 && g[r - 1, c] == -1)
 						if (r < g.GetLength(0) - 1 && g[r + 1, c] == -1)
 						{
-							cross = (Transform) Instantiate(tiles.wall, transform.position, Quaternion.identity);
+							tile = (Transform) Instantiate(tiles.wall, transform.position, Quaternion.identity);
 							yaw = 90;
 						}
             if (c <= 0 || g[r, c - 1] != -1)
@@ -921,7 +921,7 @@ public class Maze : MonoBehaviour
 					if (r > 0 && g[r - 1, c] == -1)
 						if (r >= g.GetLength(0) - 1 || g[r + 1, c] != -1)
 						{
-							cross = (Transform) Instantiate(tiles.edge, transform.position, Quaternion.identity);
+							tile = (Transform) Instantiate(tiles.edge, transform.position, Quaternion.identity);
 							yaw = 90;
 						}
             if (c <= 0 || g[r, c - 1] != -1)
@@ -929,7 +929,7 @@ public class Maze : MonoBehaviour
 					if (r <= 0 || g[r - 1, c] != -1)
 						if (r < g.GetLength(0) - 1 && g[r + 1, c] == -1)
 						{
-							cross = (Transform) Instantiate(tiles.edge, transform.position, Quaternion.identity);
+							tile = (Transform) Instantiate(tiles.edge, transform.position, Quaternion.identity);
 							yaw = -90;
 						}
             if (c <= 0 || g[r, c - 1] != -1)
@@ -937,16 +937,16 @@ public class Maze : MonoBehaviour
 					if (r <= 0 || g[r - 1, c] != -1)
 						if (r >= g.GetLength(0) - 1 || g[r + 1, c] != -1)
 						{
-							cross = (Transform) Instantiate(tiles.island, transform.position, Quaternion.identity);
+							tile = (Transform) Instantiate(tiles.island, transform.position, Quaternion.identity);
 							yaw = 0;
 						}
         }
         else
         {
-            cross = (Transform) Instantiate(wall, transform.position, Quaternion.identity);
+            tile = (Transform) Instantiate(wall, transform.position, Quaternion.identity);
         }
         
-		return new System.Object[]{cross, yaw};
+		return new System.Object[]{tile, yaw};
     }
 	
 	/// <summary>
