@@ -1038,18 +1038,18 @@ public class Maze : MonoBehaviour
 	/// </summary>
 	public virtual void  AdjustTemplateForResize()
     {
-        // yadjust gives the size: 2*l+1 with outer walls, or 2*l-1 without. For example, l = 5
+        // sizeAdjust gives the size: 2*l+1 with outer walls, or 2*l-1 without. For example, l = 5
         // gives 11 or 9.
-        int yadjust = (!outerWalls)?-1:1;
-        int xadjust = (!outerWalls)?0:1;
-        int[,] newTemplate = new int[l * 2 + yadjust, w * 2 + yadjust];
+        int sizeAdjust = (!outerWalls)?-1:1;
+        int borderAdjust = (!outerWalls)?0:1;
+        int[,] newTemplate = new int[l * 2 + sizeAdjust, w * 2 + sizeAdjust];
         for (int i = 0; i < newTemplate.GetLength(0); i++)
         {
             for (int j = 0; j < newTemplate.GetLength(1); j++)
             {
                 // With outer walls, the last row and column are never copied, so the outer ring on
                 // the far sides stays wall after a resize.
-                if (i < template.GetLength(0) && j < template.GetLength(1) && i < newTemplate.GetLength(0) - xadjust && j < newTemplate.GetLength(1) - xadjust)
+                if (i < template.GetLength(0) && j < template.GetLength(1) && i < newTemplate.GetLength(0) - borderAdjust && j < newTemplate.GetLength(1) - borderAdjust)
                 {
                     newTemplate[i, j] = template[i, j];
                 }
