@@ -955,7 +955,7 @@ public class Maze : MonoBehaviour
 	/// </summary>
 	private int[,] RemoveRandomWalls(int[,] grid, int num)
     {
-        int errorCount = 0;
+        int attempts = 0;
 		
         for (int rCount = 0; rCount < num; rCount++)
         {
@@ -990,8 +990,8 @@ public class Maze : MonoBehaviour
             {
                 rCount--;
             }
-            errorCount++;
-            if (errorCount > 1000000)
+            attempts++;
+            if (attempts > 1000000)
             {
                 Debug.Log("Could not find enough walls to remove.");
                 break;
