@@ -172,7 +172,7 @@ public class Maze : MonoBehaviour
         Transform tempHolder = transform.Find("MazeHolder");
         if (tempHolder != null)
         {
-            DestroyImmediate(transform.Find("MazeHolder").gameObject);
+            DestroyImmediate(tempHolder.gameObject);
         }
 		
         GameObject mazeHolder;
