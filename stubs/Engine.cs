@@ -83,11 +83,15 @@ namespace UnityEngine
 			component.gameObject = this;
 			foreach (FieldInfo field in typeof(T).GetFields())
 			{
-				if (field.GetValue(component) == null && field.FieldType.IsClass && field.FieldType.IsDefined(typeof(SerializableAttribute), false))
+				if (field.GetValue(component) != null)
+				{
+					continue;
+				}
+				if (field.FieldType.IsClass && field.FieldType.IsDefined(typeof(SerializableAttribute), false))
 				{
 					field.SetValue(component, Activator.CreateInstance(field.FieldType));
 				}
-				else if (field.GetValue(component) == null && field.FieldType.IsArray && field.FieldType.GetArrayRank() == 1)
+				else if (field.FieldType.IsArray && field.FieldType.GetArrayRank() == 1)
 				{
 					field.SetValue(component, Array.CreateInstance(field.FieldType.GetElementType(), 0));
 				}
